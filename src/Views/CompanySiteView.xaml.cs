@@ -1,0 +1,29 @@
+using norvinia.Services;
+using norvinia.ViewModels;
+using norvinia.Services.UserRoster;
+using Microsoft.Identity.Client;
+
+namespace norvinia.Views;
+
+public partial class CompanySiteView : ContentPage
+{
+    CompanySiteViewModel companySiteViewModel;
+
+    /// <summary>
+    /// The view model arrives through the constructor.
+    /// </summary>
+    public CompanySiteView(CompanySiteViewModel companySiteViewModel)
+    {
+        InitializeComponent();
+        this.companySiteViewModel = companySiteViewModel;
+        BindingContext = this.companySiteViewModel;
+        Loaded += SettingsView_Loaded;
+    }
+
+    private void SettingsView_Loaded(object sender, EventArgs e)
+    {
+        // Setting IsRefreshing makes the RefreshView run its bound LoadData command, so this loads
+        // the list once the page has appeared.
+        companySiteViewModel.IsRefreshing = true;
+    }
+}
