@@ -22,8 +22,8 @@ public partial class AppShell : Shell
         Routing.RegisterRoute("SettingsView", typeof(Views.SettingsView));
         Routing.RegisterRoute("GeoLocationView", typeof(Views.GeoLocationView));
         Routing.RegisterRoute("SupervisorView", typeof(Views.SupervisorView));
-        Routing.RegisterRoute("ResourceLocationView", typeof(Views.ResourceLocationView));
-        Routing.RegisterRoute("ResourceLocationTrackerView", typeof(Views.ResourceLocationTrackerView));
+        Routing.RegisterRoute("ResourceLocationView", typeof(Views.Map.ResourceLocationView));
+        Routing.RegisterRoute("ResourceLocationTrackerView", typeof(Views.Map.ResourceLocationTrackerView));
     }
 
     /// <summary>

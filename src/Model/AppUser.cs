@@ -9,6 +9,16 @@ namespace norvinia.Model
     /// </summary>
     public static class AppUser
     {
+        /// <summary>
+        /// The Role values the server gives an administrator and a supervisor; any other value is
+        /// a plain employee.
+        /// </summary>
+        public static class RoleValue
+        {
+            public const int Administrator = 1;
+            public const int Supervisor = 2;
+        }
+
         public static string User { get; set; } = "";
         public static string DisplayName { get; set; } = "";
         public static string RecNo { get; set; } = "";

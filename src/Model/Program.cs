@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Globalization;
 
 namespace norvinia.Model;

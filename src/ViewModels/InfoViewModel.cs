@@ -134,7 +134,7 @@ public partial class InfoViewModel : BaseViewModel {
             dynamic id = await Application.Current.MainPage.ShowPopupAsync(modal);
             // A null popup result means the NFC dialog was dismissed, so nothing is submitted.
             if(id == null) { return; }
-            this.nfc_tag_code = await GetNfcCode(id.id, (NFCNdefRecord[])id.records);
+            this.nfc_tag_code = await GetNfcCode(id.serialNumber, (NFCNdefRecord[])id.Records);
             // GetNfcCode returns null when the lookup fails or returns no rows, and the hit is
             // aborted.
             if(this.nfc_tag_code == null) {

@@ -70,7 +70,7 @@ namespace norvinia.ViewModels
                 List<string> list;
                 // The leave sentinel shows the date range and remark. Every other type shows
                 // remark and response type.
-                if (selectedItem.ID == "___LEAVE___")
+                if (selectedItem.c == "___LEAVE___")
                 {
                     list = new List<string>
                     {

@@ -1,6 +1,5 @@
 using norvinia.Services;
 using norvinia.ViewModels;
-using norvinia.Services.UserRoster;
 using Microsoft.Identity.Client;
 
 namespace norvinia.Views;
