@@ -239,9 +239,9 @@ public class DynamicFormBuilder
                 if (type == "DATE")
                 {
 
-                    // Date is DateTime, so the value always has the invariant-style pattern, for
-                    // example 2024-03-05 for March 5.
-                    string? val = field.Date.ToString("yyyy-MM-dd");
+                    // Date is a DateTime? that starts null: an unset date is written as "", a set
+                    // one in the invariant-style pattern, for example 2024-03-05 for March 5.
+                    string? val = field.Date?.ToString("yyyy-MM-dd");
                     var escapedJson = $"{JsonConvert.ToString(tag)}:{JsonConvert.ToString(val ?? "")}";
                     result.Add(escapedJson);
                 }

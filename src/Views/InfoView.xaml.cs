@@ -21,7 +21,7 @@ public partial class InfoView : ContentPage
         Loaded += InfoView_Loaded;
     }
 
-    private void InfoView_Loaded(object? sender, EventArgs e)
+    private void InfoView_Loaded(object sender, EventArgs e)
     {
         vm.MyDayProgram.Execute(null);
     }

@@ -14,7 +14,7 @@ public partial class LeaveBalanceView : ContentPage
         Loaded += LeaveBalanceView_Loaded;
     }
 
-    private void LeaveBalanceView_Loaded(object? sender, EventArgs e)
+    private void LeaveBalanceView_Loaded(object sender, EventArgs e)
     {
         // The RefreshView runs LoadData when IsRefreshing turns true.
         vm.IsRefreshing = true;

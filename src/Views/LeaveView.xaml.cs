@@ -14,7 +14,7 @@ public partial class LeaveView : ContentPage
         Loaded += LeaveView_Loaded;
     }
 
-    private void LeaveView_Loaded(object? sender, EventArgs e)
+    private void LeaveView_Loaded(object sender, EventArgs e)
     {
         // The RefreshView runs LoadData when IsRefreshing turns true.
         vm.IsRefreshing = true;

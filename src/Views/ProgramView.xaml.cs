@@ -15,7 +15,7 @@ public partial class ProgramView : ContentPage
         Loaded += ProgramView_Loaded;
     }
 
-    private void ProgramView_Loaded(object? sender, EventArgs e)
+    private void ProgramView_Loaded(object sender, EventArgs e)
     {
         // The RefreshView runs LoadData when IsRefreshing turns true.
         vm.IsRefreshing = true;

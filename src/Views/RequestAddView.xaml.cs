@@ -16,7 +16,7 @@ public partial class RequestAddView : ContentPage
         Loaded += RequestAddView_Loaded;
     }
 
-    private void RequestAddView_Loaded(object? sender, EventArgs e)
+    private void RequestAddView_Loaded(object sender, EventArgs e)
     {
         vm.InitAddForm.Execute(null);
     }

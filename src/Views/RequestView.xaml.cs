@@ -29,7 +29,7 @@ public partial class RequestView : ContentPage
         Loaded += RequestView_Loaded;
     }
 
-    private void RequestView_Loaded(object? sender, EventArgs e)
+    private void RequestView_Loaded(object sender, EventArgs e)
     {
         // The RefreshView runs LoadData when IsRefreshing turns true.
         vm.IsRefreshing = true;

@@ -14,7 +14,7 @@ public partial class SettingsView : ContentPage
         Loaded += SettingsView_Loaded;
     }
 
-    private void SettingsView_Loaded(object? sender, EventArgs e)
+    private void SettingsView_Loaded(object sender, EventArgs e)
     {
         // The RefreshView runs LoadAvailableCertificates when IsRefreshing turns true.
         vm.IsRefreshing = true;

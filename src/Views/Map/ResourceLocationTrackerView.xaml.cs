@@ -6,7 +6,7 @@ namespace norvinia.Views.Map;
 [QueryProperty(nameof(HitLocation), nameof(HitLocation))]
 public partial class ResourceLocationTrackerView : ContentPage
 {
-    public GeoLocation? HitLocation { get; set; }
+    public GeoLocation HitLocation { get; set; }
 
     readonly InfoViewModel vm;
     readonly IDispatcherTimer timer;
@@ -22,7 +22,7 @@ public partial class ResourceLocationTrackerView : ContentPage
         timer.Tick += Timer_Tick;
     }
 
-    async void Timer_Tick(object? sender, EventArgs e)
+    async void Timer_Tick(object sender, EventArgs e)
     {
         // A fetch still running from the previous tick is not overlapped.
         if (HitLocation is null || vm.IsBusy)

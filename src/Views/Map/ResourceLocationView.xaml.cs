@@ -5,7 +5,7 @@ namespace norvinia.Views.Map;
 [QueryProperty(nameof(HitLocation), nameof(HitLocation))]
 public partial class ResourceLocationView : ContentPage
 {
-    public GeoLocation? HitLocation { get; set; }
+    public GeoLocation HitLocation { get; set; }
 
     public ResourceLocationView()
     {
