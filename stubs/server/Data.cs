@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 
 namespace NorviniaServer;
 
-public class Shift { public string Hour, Slot, Color; public int Start; }
+public class Shift { public string Hour, Slot, Color; }
 public class LeaveRec { public int Id, Type, Days; public string Start; }
 public class LeaveType { public int ID, Payed; public string Desc, Desc2, Short, Color; }
 public class Contract { public int ContractType; public string ContractStart, ContractEnd; }
@@ -53,7 +53,6 @@ public class Db
     public List<Tag> Tags;
     public List<Vehicle> Vehicles;
     public List<JsonObject> Links;
-    public Dictionary<string, string> ResultTypes;
     public List<FormAttr> FormList;
     public Dictionary<string, JsonObject> Forms;
 
@@ -67,8 +66,13 @@ public class Db
     public static Db Load(string path)
     {
         var db = JsonSerializer.Deserialize<Db>(File.ReadAllText(path), Json);
+        var types = db.Forms["device_request"]["lists"]["RequestTypes"].AsArray().Select(i => ((string)i["d"]).Split("::"));
         foreach (var e in db.Employees)
-            foreach (var c in e.Requests) c.Human_ID = int.Parse(e.RecNo);
+            foreach (var c in e.Requests)
+            {
+                c.Human_ID = int.Parse(e.RecNo);
+                c.Type_Description ??= types.FirstOrDefault(d => d[0] == c.ClaimType_ID.ToString())?[^1];
+            }
         return db;
     }
 
