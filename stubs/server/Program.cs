@@ -60,15 +60,18 @@ app.MapGet("/{tenant}/oauth2/v2.0/authorize", (string tenant, HttpRequest r) =>
         : q["response_type"] != "code" ? "response_type must be 'code'"
         : string.IsNullOrEmpty(client) ? "client_id is missing"
         : q["code_challenge_method"] != "S256" || string.IsNullOrEmpty(challenge) ? "a PKCE S256 code_challenge is required" : null;
+    // The login the user gives on the sign-in page (the stand-in browser sends NORVINIA_EMPLOYEE as login_hint).
+    var emp = string.IsNullOrEmpty(q["login_hint"]) ? signedIn : db.ByUser(q["login_hint"]);
+    error ??= emp == null ? $"unknown login '{q["login_hint"]}'" : null;
     var fields = new Dictionary<string, string>();
     if (error == null)
     {
         fields["code"] = Rand();
-        codes[fields["code"]] = (signedIn, challenge, redirect, client, q["scope"], DateTime.UtcNow.AddMinutes(5));
+        codes[fields["code"]] = (emp, challenge, redirect, client, q["scope"], DateTime.UtcNow.AddMinutes(5));
     }
     else (fields["error"], fields["error_description"]) = ("invalid_request", error);
     if (!string.IsNullOrEmpty(q["state"])) fields["state"] = q["state"];
-    Console.WriteLine($"[sign-in] authorize {signedIn.User} for {client} back to {redirect}: {error ?? "ok"}");
+    Console.WriteLine($"[sign-in] authorize {emp?.User} for {client} back to {redirect}: {error ?? "ok"}");
     var inputs = string.Concat(fields.Select(f => $"<input type=\"hidden\" name=\"{f.Key}\" value=\"{WebUtility.HtmlEncode(f.Value)}\"/>"));
     return Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>norvinia</title></head><body onload=\"document.forms[0].submit()\">" +
         $"<form method=\"post\" action=\"{WebUtility.HtmlEncode(redirect)}\">{inputs}<button type=\"submit\">Συνέχεια</button></form></body></html>", "text/html; charset=utf-8");
