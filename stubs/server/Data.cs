@@ -44,7 +44,8 @@ public class Employee
 
 public class Db
 {
-    public string Tenant, DefaultEmployee, ReceptionInfo;
+    public string Tenant, DefaultEmployee;
+    public Dictionary<string, string> ReceptionInfo;    // by location code
     public JsonObject Settings, Config;
     public Dictionary<string, Shift> Shifts;
     public List<Employee> Employees;

@@ -153,11 +153,11 @@ public class Procedures(Db db, string outbox)
 
     // ---- attendance (Ergani)
 
-    /// <summary>Clock-in is open while there is none today; clock-out is open after a clock-in with no clock-out after it.</summary>
+    /// <summary>Clock-in is open unless a clock-in is open (after a clock-out the app asks before a new entry); clock-out is open after a clock-in with no clock-out after it.</summary>
     static (bool In, bool Out, Hit Last) Open(Employee e)
     {
         var today = e.Hits.Where(h => h.Time.Date == Today).ToList();
-        return (!today.Any(h => h.Type == "0"), today.LastOrDefault()?.Type == "0", today.LastOrDefault());
+        return (today.LastOrDefault()?.Type != "0", today.LastOrDefault()?.Type == "0", today.LastOrDefault());
     }
 
     Hit Record(Employee e, string type, double? lat, double? lng, string nfc, string by)
@@ -196,7 +196,7 @@ public class Procedures(Db db, string outbox)
             me.DisplayName, ShiftDate = Today, Program = ProgramText(me, Today), CardTime = last?.Time,
             Status_0 = sIn ? 1 : 0, Status_1 = sOut ? 1 : 0, InfoOn = 1,
             Assignment = string.Join(" - ", new[] { me.Posta, loc?.Description }.Where(s => s != null)),
-            BusInfo = bus == null ? null : $"{bus.Name}|{bus.Plate}", db.ReceptionInfo, EmployeeMessage = me.Message,
+            BusInfo = bus == null ? null : $"{bus.Name}|{bus.Plate}", ReceptionInfo = db.ReceptionInfo.GetValueOrDefault(me.Location ?? ""), EmployeeMessage = me.Message,
             Sections = string.Join("<hr/>", new[] { section(me.Posta, me.Position, "Μέλη ομάδας"), section(loc?.Code, loc?.Description, "Χάρτης") }.Where(s => s != null)),
             Loc_description = loc?.Description, Loc_eligibility = elig, Loc_distance = (int?)dist, IsSubmitted = submitted } };
     }
