@@ -14,6 +14,7 @@ public partial class Phone
     public const string Help = """
         go ROUTE             navigate (//Leave, RequestView, //More/GeoLocationView)
         tap TEXT             tap a button, tappable label/image, list row, tab or alert button
+        tap ROW | ITEM       tap one element of a list row (ROW: text of the row, ITEM: the element's)
         type FIELD = TEXT    type into an entry (FIELD: placeholder, x:Name or 1, 2..)
         pick FIELD = ITEM    choose a picker item (picker by title, x:Name or number)
         date FIELD = yyyy-MM-dd  set a date picker (by x:Name or number)
@@ -68,7 +69,7 @@ public partial class Phone
             App = (Application)mauiApp.Services.GetRequiredService<IApplication>();
             App.Handler = new NullHandler(context, command => Ended |= command == "Terminate");
             Window = (Window)((IApplication)App).CreateWindow(new ActivationState(context));
-            Window.DescendantAdded += (_, e) => { if (e.Element is Page page) page.IsPlatformEnabled = true; };
+            Window.DescendantAdded += (_, e) => { if (e.Element is Page page) page.IsPlatformEnabled = true; else Watch(e.Element); };
             Window.Handler = new NullHandler(context);
             Shell = (Shell)Window.Page;
             Shell.Handler = new NullHandler(context);
@@ -81,6 +82,32 @@ public partial class Phone
             || Shell?.BindingContext is norvinia.ViewModels.LoginStatus { IsLoggedIn: true });
         Settle();
         return Screen();
+    }
+
+    /// <summary>What the platform does for a view: an entry or editor takes the focus asked for (and
+    /// loses it when disabled); an image from a stream (a photo) is loaded when its source is set.</summary>
+    void Watch(Element element)
+    {
+        if (element is InputView input)
+        {
+            input.FocusChangeRequested += (_, a) => a.Result = ((IView)input).IsFocused = a.Focus && input.IsEnabled;
+            input.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(input.IsEnabled) && !input.IsEnabled) ((IView)input).IsFocused = false; };
+        }
+        if (element is not Image image) return;
+        void Load()
+        {
+            if (image.Source is not StreamImageSource source || images.TryGetValue(source, out _)) return;
+            images.AddOrUpdate(source, "loading");
+            loop.Dispatch(async () =>
+            {
+                using var bytes = new MemoryStream();
+                try { if (await source.Stream(CancellationToken.None) is { } stream) await stream.CopyToAsync(bytes); }
+                catch (Exception ex) { images.AddOrUpdate(source, "error: " + ex.Message); return; }
+                images.AddOrUpdate(source, bytes.Length == 0 ? "empty" : $"{bytes.Length} bytes");
+            });
+        }
+        Load();
+        image.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(image.Source)) Load(); };
     }
 
     /// <summary>Shell does not build the visible tab's page by itself: build it.</summary>
@@ -211,6 +238,11 @@ public partial class Phone
             foreach (var item in items)
                 if (exact ? item.Text.Trim().Equals(text, StringComparison.OrdinalIgnoreCase) : item.Text.Contains(text, StringComparison.OrdinalIgnoreCase))
                     if (Press(item.Element)) return null;
+        var bar = text.LastIndexOf(" | ", StringComparison.Ordinal); // ROW | ITEM: one element of a row
+        foreach (var row in items.Where(i => i.Row != null).GroupBy(i => i.Row))
+            if (bar > 0 && string.Join(" | ", row.Select(i => i.Text)).Contains(text[..bar], StringComparison.OrdinalIgnoreCase)
+                && row.Where(i => i.Text.Trim().Equals(text[(bar + 3)..].Trim(), StringComparison.OrdinalIgnoreCase)).Any(i => Press(i.Element)))
+                return null;
         foreach (var row in items.Where(i => i.Row != null).GroupBy(i => i.Row))
             if (string.Join(" | ", row.Select(i => i.Text)).Contains(text, StringComparison.OrdinalIgnoreCase)
                 && (Press(row.Key) || row.Key.GetVisualTreeDescendants().OfType<Element>().Where(Tappable).Any(Press) || Select(row.Key)))

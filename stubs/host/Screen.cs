@@ -17,6 +17,8 @@ public partial class Phone
 {
     static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> rows = new();
     static readonly ConditionalWeakTable<DataTemplate, View> headers = new();
+    /// <summary>What loading each stream image gave: its size, empty or the error.</summary>
+    static readonly ConditionalWeakTable<StreamImageSource, string> images = new();
 
     /// <summary>A list row on one line, its elements joined by " | " (else one line an element).</summary>
     public bool CompactRows { get; set; } = true;
@@ -107,11 +109,14 @@ public partial class Phone
             case ImageButton image:
                 Add(SourceName(image.Source), $"[{SourceName(image.Source)}]{(image.IsEnabled ? "" : " (disabled)")}");
                 return;
+            case Image { Source: StreamImageSource source } when !Tappable(element):
+                Add("image", $"(image: {(images.TryGetValue(source, out var got) ? got : "not loaded")})");
+                return;
             case Image image when Tappable(image):
                 Add(SourceName(image.Source), $"({SourceName(image.Source)})");
                 return;
             case InputView input:
-                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>");
+                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{(input.IsFocused ? " (focused)" : "")}");
                 return;
             case Picker picker:
                 var chosen = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-";
