@@ -33,7 +33,8 @@ public static class MauiProgram
         builder.Services.AddSingleton<RequestViewModel>();
         builder.Services.AddSingleton<RequestAddViewModel>();
         builder.Services.AddSingleton<FormListViewModel>();
-        builder.Services.AddSingleton<DynamicViewModel>();
+        // Each opened form its own (a shared one kept the last form's edit mode).
+        builder.Services.AddTransient<DynamicViewModel>();
         builder.Services.AddSingleton<SettingsViewModel>();
         builder.Services.AddSingleton<GeoLocationViewModel>();
         builder.Services.AddSingleton<SupervisorViewModel>();

@@ -95,6 +95,7 @@ public partial class Phone
         if (element is null or VisualElement { IsVisible: false }) return;
         void Add(string text, string line = null) => items.Add(new Item(element, text ?? "", line ?? text, row, depth,
             element is Label or Image && Tapper(element) is { } tapper && !items.Any(i => Tapper(i.Element) == tapper)));
+        string Off() => ((VisualElement)element).IsEnabled ? "" : " (disabled)";
         switch (element)
         {
             case Label label:
@@ -116,17 +117,21 @@ public partial class Phone
                 Add(SourceName(image.Source), $"({SourceName(image.Source)})");
                 return;
             case InputView input:
+<<<<<<< ours
                 Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{(input.IsFocused ? " (focused)" : "")}");
+=======
+                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{Off()}");
+>>>>>>> theirs
                 return;
             case Picker picker:
                 var chosen = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-";
-                Add(picker.Title, $"{(string.IsNullOrEmpty(picker.Title) ? "picker" : picker.Title)}: {chosen}");
+                Add(picker.Title, $"{(string.IsNullOrEmpty(picker.Title) ? "picker" : picker.Title)}: {chosen}{Off()}");
                 return;
             case DatePicker date:
-                Add("date", $"date: {date.Date:yyyy-MM-dd}");
+                Add("date", $"date: {date.Date:yyyy-MM-dd}{Off()}");
                 return;
             case Switch toggle:
-                Add("switch", toggle.IsToggled ? "(on)" : "(off)");
+                Add("switch", (toggle.IsToggled ? "(on)" : "(off)") + Off());
                 return;
             case ActivityIndicator busy:
                 if (busy.IsRunning) Add("busy", "(busy)");
