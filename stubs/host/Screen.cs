@@ -117,11 +117,7 @@ public partial class Phone
                 Add(SourceName(image.Source), $"({SourceName(image.Source)})");
                 return;
             case InputView input:
-<<<<<<< ours
-                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{(input.IsFocused ? " (focused)" : "")}");
-=======
-                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{Off()}");
->>>>>>> theirs
+                Add(input.Placeholder, $"<{(string.IsNullOrEmpty(input.Placeholder) ? input.GetType().Name.ToLowerInvariant() : input.Placeholder)}: {input.Text}>{Off()}{(input.IsFocused ? " (focused)" : "")}");
                 return;
             case Picker picker:
                 var chosen = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-";
