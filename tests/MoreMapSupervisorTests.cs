@@ -163,7 +163,7 @@ public class MoreMapSupervisorTests(PhoneFixture fixture)
 
         Do("type 1 = 1003");
         screen = Do("tap jalbevik");
-        Assert.Matches(@"<editor: 1003>\n\[taltabex\]\nΜαρία Κωνσταντίνου\n\(image: \d+ bytes\)\n\[ΕΝΑΡΞΗ ΕΡΓΑΣΙΑΣ\]\n\[ΛΗΞΗ ΕΡΓΑΣΙΑΣ\]", screen);
+        Assert.Matches(@"<editor: 1003> \(disabled\)\n\[taltabex\]\nΜαρία Κωνσταντίνου\n\(image: \d+ bytes\)\n\[ΕΝΑΡΞΗ ΕΡΓΑΣΙΑΣ\]\n\[ΛΗΞΗ ΕΡΓΑΣΙΑΣ\]", screen);
         Assert.Contains("<editor: > (focused)\n[jalbevik]\n", Do("tap taltabex") + "\n");
 
         // The first is recorded (or refused if the day has it already), the second refused: it is held.
