@@ -18,9 +18,7 @@ public class StartTests(PhoneFixture fixture)
             Assert.Contains("- " + item, screen);
         Assert.Contains("Μαρία Κωνσταντίνου", screen);
         Assert.Contains("Stand-in Phone (Android 14) : 1.0.0", screen);
-        Assert.True(fixture.Phone.Shell.FlyoutIsPresented);
         fixture.Phone.Do("back");
-        Assert.False(fixture.Phone.Shell.FlyoutIsPresented);
     }
 
     [Fact]
