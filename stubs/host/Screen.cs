@@ -20,9 +20,6 @@ public partial class Phone
     /// <summary>What loading each stream image gave: its size, empty or the error.</summary>
     static readonly ConditionalWeakTable<StreamImageSource, string> images = new();
 
-    /// <summary>A list row on one line, its elements joined by " | " (else one line an element).</summary>
-    public bool CompactRows { get; set; } = true;
-
     /// <summary>What can be touched now: the open popup, else the open flyout, else the page.</summary>
     public List<Item> Visible() =>
         Popup.Open.LastOrDefault() is { } popup ? Walk(popup) : Shell?.FlyoutIsPresented == true ? Flyout() : Walk(Shell?.CurrentPage);
@@ -78,8 +75,8 @@ public partial class Phone
             i += row.Count;
             string Mark(IEnumerable<Item> marked) => marked.Any(x => x.Tap) ? "  [tap]" : "";
             if (item.Row == null) text.AppendLine(pad + item.Line + Mark(row));
-            else if (CompactRows) text.AppendLine(pad[2..] + "- " + string.Join(" | ", row.Select(x => x.Line)) + Mark(row));
-            else row.ForEach(x => text.AppendLine((x == item ? pad[2..] + "- " : pad) + x.Line + Mark([x])));
+            // A list row on one line, its elements joined by " | ".
+            else text.AppendLine(pad[2..] + "- " + string.Join(" | ", row.Select(x => x.Line)) + Mark(row));
         }
     }
 
