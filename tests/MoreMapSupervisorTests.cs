@@ -93,7 +93,11 @@ public class MoreMapSupervisorTests(PhoneFixture fixture)
 
         // OK clears the page, then quits (left to the manual run): the cleared page offers Είσοδος.
         var app = fixture.Phone.App;
-        app.Dispatcher.Dispatch(() => app.Handler!.MauiContext!.Services.GetRequiredService<SignOutViewModel>().Reset(false));
+        app.Dispatcher.Dispatch(async () =>
+        {
+            await PCAWrapper.Instance.SignOutAsync();
+            app.Handler!.MauiContext!.Services.GetRequiredService<SignOutViewModel>().Reset(false);
+        });
         Assert.StartsWith("== Έξοδος ==\n[Είσοδος]", Do("screen"));
         var pages = SignInPages();
         Assert.Matches(@"^== Πρόγραμμα ==(.|\n)*- ▶ \| ", Until(Do("tap Είσοδος"), "- ▶ | "));
@@ -139,6 +143,20 @@ public class MoreMapSupervisorTests(PhoneFixture fixture)
         Assert.Contains($"-- alert: Closest --\n{code}x: 0", screen);
         Do("answer OK");
         Assert.Contains($"- {code}x | Moved place", Do("tap Clear"));
+
+        var errors = fixture.Phone.Errors.Count; // no GPS fix: the error shows, nothing stays busy
+        Do("gps off");
+        Do("tap Calc");
+        Assert.Contains("-- alert: error --", Do("wait 7"));
+        Do("answer OK");
+        Do("tap Προσθήκη Περιοχής");
+        var add = Do("wait 7");
+        Assert.Contains("\nmap\n", add);
+        Assert.DoesNotContain("pin:", add);
+        Do("tap Καταχώρηση"); // no point yet
+        Assert.Equal(errors, fixture.Phone.Errors.Count);
+        Assert.DoesNotContain("(busy)", Do("back"));
+        Do("gps 37.92 23.62");
 
         Assert.Contains("Διαγραφή περιοχής;", Do($"tap {code}x | ea_clear"));
         Assert.Contains($"- {code}x |", screen = Do("tap ΟΧΙ"));

@@ -30,6 +30,14 @@ public sealed class PhoneFixture
         Phone.Settle();
         Phone.Do("go //Program");
     }
+
+    /// <summary>Taps a button three times in a row, the later taps landing while the first one's call is under way.</summary>
+    public string TapThrice(string text)
+    {
+        var button = (Button)Phone.Visible().First(i => i.Element is Button b && b.Text == text).Element;
+        Phone.App.Dispatcher.Dispatch(() => { for (var i = 0; i < 3; i++) button.SendClicked(); });
+        return Phone.Do("screen");
+    }
 }
 
 [CollectionDefinition("phone", DisableParallelization = true)]

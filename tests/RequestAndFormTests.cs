@@ -25,7 +25,7 @@ public class RequestAndFormTests(PhoneFixture fixture)
     {
         foreach (var line in new[] { "tap Νέο Αίτημα", "pick 1 = Βεβαίωση Αποδοχών", "pick 2 = Παραλαβή από το γραφείο", $"type 1 = {text}" })
             P.Do(line);
-        return P.Do("tap Καταχώρηση");
+        return fixture.TapThrice("Καταχώρηση");
     }
 
     [Fact]
@@ -57,7 +57,9 @@ public class RequestAndFormTests(PhoneFixture fixture)
         P.Do("answer OK");
         P.Do("back");
         var text = Unique("Για το δάνειο");
-        Assert.Matches($@"^== Αιτήματα ==(.|\n)*- Βεβαίωση Αποδοχών \| \d\d/\d\d/\d{{4}} \| .*Απάντηση: Παραλαβή από το γραφείο\. {text} \| \(ea_clear\)", AddRequest(text));
+        var list = AddRequest(text);
+        Assert.Matches($@"^== Αιτήματα ==(.|\n)*- Βεβαίωση Αποδοχών \| \d\d/\d\d/\d{{4}} \| .*Απάντηση: Παραλαβή από το γραφείο\. {text} \| \(ea_clear\)", list);
+        Assert.Single(list.Split('\n'), l => l.Contains(text)); // sent once, however often it was tapped
     }
 
     [Fact]
@@ -124,6 +126,16 @@ public class RequestAndFormTests(PhoneFixture fixture)
         Assert.Matches(@"^== Κλειστή φόρμα ==.*\n.*\n.*\npicker: Άγαμος/η \(disabled\)", screen);
         Assert.DoesNotMatch(@"\[(Διόρθωση|Καταχώρηση)\]", screen);
         P.Do("back");
+
+        var errors = P.Errors.Count; // a form the server does not know: its message, and the page is not left busy
+        var unknown = new DynamicFormAttrs { Name = "nosuch", Title = "Άγνωστη φόρμα", Field = "NOSUCH", IsEnabled = 1 };
+        P.App.Dispatcher.Dispatch(() => Shell.Current.GoToAsync("DynamicView", false, new Dictionary<string, object> { ["FormAttrs"] = unknown }));
+        screen = P.Do("screen");
+        Assert.Contains("-- alert: Error --\nΆγνωστη φόρμα 'nosuch'.", screen);
+        Assert.DoesNotContain("(busy)", screen);
+        Assert.Equal(errors, P.Errors.Count);
+        P.Do("answer OK");
+        P.Do("back");
     }
 
     [Fact]
@@ -132,11 +144,12 @@ public class RequestAndFormTests(PhoneFixture fixture)
         fixture.SignInAs("maria");
         var vm = new DynamicViewModel(new AppService());
         var container = new VerticalStackLayout { BindingContext = vm };
-        async Task<DynamicFormBuilder> Build(string name, string layout = null)
+        async Task<DynamicFormBuilder> Build(string name, string layout = null, Action<DynamicFormStructure> change = null)
         {
             var structure = new DynamicFormStructure(new AppService());
             await structure.Parse(name);
             structure.Settings["formLayout"] = layout ?? structure.Settings["formLayout"];
+            change?.Invoke(structure);
             vm.PickerLists = structure.Lists;
             var form = new DynamicFormBuilder(structure, vm);
             form.Create(container);
@@ -165,6 +178,14 @@ public class RequestAndFormTests(PhoneFixture fixture)
         RoundTrips(family, """{"MaritalStatus":"M","BirthDate":"1990-11-23","DrivingLicence":"1","Skills":"x"}""");
         RoundTrips(family, """{"MaritalStatus":"XX","DrivingLicence":"","Skills":""}""", """{"MaritalStatus":"","BirthDate":"1990-11-23","DrivingLicence":"0","Skills":""}""");
         Assert.Throws<KeyNotFoundException>(() => family.SetValues(JObject.Parse("""{"Unknown":"1"}""")));
+        RoundTrips(await Build("family", "Horizontal"), """{"MaritalStatus":"M","BirthDate":"1990-11-23","DrivingLicence":"1","Skills":"x"}"""); // a switch beside its prompt
+        var odd = await Build("family", null, s => // a field of no known type and one in no section: no control, no value
+        {
+            s.Fields["Colour"] = JObject.Parse("""{"type":"COLOUR","section":"f","prompt":"Χρώμα"}""");
+            s.Fields["Loose"] = JObject.Parse("""{"type":"TEXT","section":"nowhere","prompt":"Χωρίς ενότητα"}""");
+        });
+        RoundTrips(odd, """{"MaritalStatus":"M","BirthDate":"1990-11-23","DrivingLicence":"0","Skills":"x"}""");
+        Assert.Equal("{}", (await Build("family", null, s => s.Fields.Clear())).GetValues());
 
         await Build("contact", "FieldsWithPrompts"); // prompts become placeholders and titles
         Assert.Equal(new[] { "Διεύθυνση", "", "Οδός, αριθμός", "Τ.Κ.", "Πόλη", "Επικοινωνία", "Κινητό", "E-mail" }, container.Children.Select(c => c switch

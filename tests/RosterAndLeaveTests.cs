@@ -40,6 +40,8 @@ public class RosterAndLeaveTests(PhoneFixture fixture)
         Assert.Contains(Months[now.Month - 1] + "\n[>]", screen);
         Assert.DoesNotContain("[<]", screen);
         Assert.Equal(DateTime.DaysInMonth(now.Year, now.Month), screen.Split('\n').Count(l => l.StartsWith("- ")));
+        fixture.Phone.App.Dispatcher.Dispatch(() => { for (var i = 0; i < 3; i++) vm.LoadData.Execute(null); }); // reloads while one runs
+        Assert.Equal(DateTime.DaysInMonth(now.Year, now.Month), fixture.Phone.Do("screen").Split('\n').Count(l => l.StartsWith("- ")));
         Assert.Contains($"- ▶ | {"Κυρ Δευ Τρι Τετ Πεμ Παρ Σαβ".Split(' ')[(int)now.DayOfWeek]} | {now.Day:00} | ", screen);
         Assert.Equal(Colors.SteelBlue, ((View)fixture.Phone.Visible().First(i => i.Text == vm.MonthName).Element.Parent.Parent).BackgroundColor);
 
@@ -93,7 +95,7 @@ public class RosterAndLeaveTests(PhoneFixture fixture)
         foreach (var (add, remove) in new[] { ("Δέσμευση", "Ακύρωση Δέσμευσης"), ("Εξαίρεση", "Ακύρωση Εξαίρεσης") })
         {
             Tap(Day());
-            Assert.DoesNotContain("-- popup --", fixture.Phone.Do("tap " + add));
+            Assert.DoesNotContain("-- popup --", fixture.TapThrice(add)); // sent once
             Assert.NotSame(shown, shown = Day());
             if (add == "Δέσμευση")
                 Assert.Contains(Row(shown).GetVisualTreeDescendants().OfType<Image>(), i => (i.Source as FileImageSource)?.File.Contains("question_mark") == true);

@@ -85,6 +85,15 @@ public class TodayTests(PhoneFixture fixture)
         Do("tap " + a);
         Assert.Contains(Success, Do("tap ΝΑΙ"));
         Assert.NotEqual(ClockedIn(before), ClockedIn(Do("answer OK")));
+
+        Do("gps off"); // no position: the hit fails, and the success before it does not count for it
+        if (Do("tap " + b).Contains("Νέα Καταχώρηση;")) Do("tap ΝΑΙ");
+        var failed = Do("wait 7");
+        Do("answer OK");
+        Do("answer OK");
+        Do("gps " + AtKt01);
+        Assert.Contains("-- alert: Έλεγχος Κάρτας --\nΗ καταχώρηση απέτυχε!", failed);
+        Assert.DoesNotContain(Success, failed);
     }
 
     [Fact]

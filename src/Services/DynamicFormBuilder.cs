@@ -137,13 +137,13 @@ public class DynamicFormBuilder
         if (key.EndsWith("_label"))
             return;
 
-        // Both the field and its "_label" entry must exist in FieldsDict or the indexer throws; a
-        // field whose type produced no control has only the label entry and so fails on this line.
-        var field = FieldsDict[key];
+        // A field whose type produced no control has only the label entry, and one that was never
+        // shown has neither; what is missing is skipped.
+        var field = FieldsDict.GetValueOrDefault(key);
         if (field != null)
             ((VisualElement)field).SetValue(VisualElement.IsVisibleProperty, visibility);
 
-        var label = FieldsDict[key + "_label"];
+        var label = FieldsDict.GetValueOrDefault(key + "_label");
         if (label != null)
             ((VisualElement)label).SetValue(VisualElement.IsVisibleProperty, visibility);
 
@@ -158,10 +158,10 @@ public class DynamicFormBuilder
             var tag = entry.Key;
             var value = entry.Value.ToString();
 
-            // A tag in the saved values that has no control in FieldsDict throws
-            // KeyNotFoundException, as does a tag missing from _structure.Fields on the next line;
-            // the null check further down does not cover a missing key.
-            dynamic field = FieldsDict[tag];
+            // A tag in the saved values that has no control in FieldsDict is skipped by the null
+            // check further down; a tag missing from _structure.Fields throws KeyNotFoundException
+            // on the next line.
+            dynamic field = FieldsDict.GetValueOrDefault(tag);
             dynamic fieldMetadata = _structure.Fields[tag];
             // Member access on the dynamic metadata object; "type" must be readable this way, as
             // with a JObject whose property converts implicitly to string.
@@ -224,7 +224,8 @@ public class DynamicFormBuilder
             var tag = entry.Key;
             var type = entry.Value["type"].ToString();
 
-            dynamic field = FieldsDict[tag];
+            // A field of an unsupported type, or in no section, has no control and writes no value.
+            dynamic field = FieldsDict.GetValueOrDefault(tag);
 
             if (field != null)
             {
@@ -268,11 +269,9 @@ public class DynamicFormBuilder
 
             }
         }
-        // Builds the JSON object by hand from pre-escaped "key":"value" pairs joined with commas.
-        // Aggregate without a seed throws InvalidOperationException when no field produced a pair,
-        // so an empty structure or one with no matching field types fails here rather than
-        // returning "{}".
-        return "{" + result.Aggregate((a, b) => $"{a},{b}") + "}";
+        // Builds the JSON object by hand from pre-escaped "key":"value" pairs joined with commas;
+        // with no pair it is "{}".
+        return "{" + string.Join(",", result) + "}";
     }
 
     
@@ -556,7 +555,7 @@ public class DynamicFormBuilder
 
         try
         {
-            string input = "<Switch HorizontalTextAlignment = \"Start\" Margin=\"2\" BackgroundColor=\"White\"/>";
+            string input = "<Switch Margin=\"2\" BackgroundColor=\"White\"/>";
             string input2 = "<Switch  Margin=\"2\" BackgroundColor=\"White\" />";
 
             var entry = new Switch

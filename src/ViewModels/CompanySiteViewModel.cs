@@ -36,10 +36,10 @@ namespace norvinia.ViewModels
         {
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-                if (IsBusy) return;
-                IsBusy = true;
 
                 Items.Clear();
 

@@ -72,19 +72,29 @@ namespace norvinia.ViewModels
 
             var structure = new DynamicFormStructure(appService);
 
-            // Order matters here. The structure is parsed before the builder uses it, and the form
-            // is created before LoadAction calls SetValues on it.
-            await structure.Parse(FormName);
+            try
+            {
+                // Order matters here. The structure is parsed before the builder uses it, and the
+                // form is created before LoadAction calls SetValues on it.
+                await structure.Parse(FormName);
 
-            PickerLists = structure.Lists;            
+                PickerLists = structure.Lists;            
 
-            form = new DynamicFormBuilder(structure, this);
+                form = new DynamicFormBuilder(structure, this);
             
-            form.Create(FormContainer);
-
-            // Cleared before LoadAction, whose IsBusy guard would otherwise return without loading
-            // any values.
-            IsBusy = false;
+                form.Create(FormContainer);
+            }
+            catch (Exception ex)
+            {
+                ShowMessage("Error", ex.Message);
+                return;
+            }
+            finally
+            {
+                // Cleared before LoadAction, whose IsBusy guard would otherwise return without
+                // loading any values.
+                IsBusy = false;
+            }
 
             await LoadAction();
         }
@@ -96,13 +106,12 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            // Skips while another load or save is running. IsRefreshing is already cleared
+            // above, so the refresh indicator also stops on this early return.
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                // Skips while another load or save is running. IsRefreshing is already cleared
-                // above, so the refresh indicator also stops on this early return.
-                if (IsBusy) return;
-                IsBusy = true;
 
                 JObject jo = await GetServerValue(FieldName);
 
@@ -130,11 +139,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
                 IsEditable = false;
 

@@ -40,11 +40,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
                 // Cleared first, so a failed fetch leaves an empty list rather than stale entries.
                 Items.Clear();

@@ -83,11 +83,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
 
                 // The whole location goes to the server as JSON inside a Unicode SQL literal, with
@@ -117,11 +116,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
 
                 string geo = JsonConvert.SerializeObject(updated);
@@ -148,11 +146,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
 
                 var popup = new GeoLocationRemoveView(this);
@@ -190,11 +187,10 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy) return;
+            IsBusy = true;
             try
             {
-
-                if (IsBusy) return;
-                IsBusy = true;
 
                 Items.Clear();
 
@@ -222,28 +218,37 @@ namespace norvinia.ViewModels
 
             IsBusy = true;
 
-            // Retries and waits for the configured accuracy. The same settings are echoed in the
-            // message below.
-            Location loc = await UserCurrentLocationWithAccuracy(AppParams.location_accuracy, AppParams.location_accuracy_retries, AppParams.location_accuracy_wait);
-
-            foreach (var gl in Items)
+            try
             {
-                double distance = Location.CalculateDistance(new Microsoft.Maui.Devices.Sensors.Location(gl.Latitude, gl.Longitude), loc, DistanceUnits.Kilometers);
-                // Converts kilometres to whole metres, truncated. For example, 1.2345 km gives
-                // 1234.
-                gl.Distance = (int) (distance * 1000);
+                // Retries and waits for the configured accuracy. The same settings are echoed in
+                // the message below.
+                Location loc = await UserCurrentLocationWithAccuracy(AppParams.location_accuracy, AppParams.location_accuracy_retries, AppParams.location_accuracy_wait);
+
+                foreach (var gl in Items)
+                {
+                    double distance = Location.CalculateDistance(new Microsoft.Maui.Devices.Sensors.Location(gl.Latitude, gl.Longitude), loc, DistanceUnits.Kilometers);
+                    // Converts kilometres to whole metres, truncated. For example, 1.2345 km gives
+                    // 1234.
+                    gl.Distance = (int) (distance * 1000);
+                }
+
+                // OrderBy is stable, so ties go to the first item in list order. With no items, no
+                // message is shown, but IsDistanceVisible is still set.
+                var min = Items.OrderBy(c => c.Distance).FirstOrDefault();
+
+                if (min != null)
+                    ShowMessage("Closest", $"{min.Code}: {min.Distance} \nAccuracy: {AppParams.location_accuracy}\nRetries: {AppParams.location_accuracy_retries}\nWait: {AppParams.location_accuracy_wait}");
+
+                IsDistanceVisible = true;
             }
-
-            // OrderBy is stable, so ties go to the first item in list order. With no items, no
-            // message is shown, but IsDistanceVisible is still set.
-            var min = Items.OrderBy(c => c.Distance).FirstOrDefault();
-
-            if (min != null)
-                ShowMessage("Closest", $"{min.Code}: {min.Distance} \nAccuracy: {AppParams.location_accuracy}\nRetries: {AppParams.location_accuracy_retries}\nWait: {AppParams.location_accuracy_wait}");
-
-            IsDistanceVisible = true;
-
-            IsBusy = false;
+            catch (Exception ex)
+            {
+                ShowMessage("error", ex.Message);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
     }

@@ -170,6 +170,8 @@ public partial class InfoViewModel : BaseViewModel {
             // hit. It is cleared afterwards so that a plain refresh sends an empty type and does
             // not register a card hit.
             ergani_card_type = CardHitType;
+            // Cleared first, so a hit whose reply never comes is not read as an earlier success.
+            IsSubmitted = 0;
             await MyDayProgramAsync();
             ergani_card_type = "";
             nfc_tag_code = "";

@@ -52,13 +52,13 @@ namespace norvinia.ViewModels
                 return;
 
             IsRefreshing = false;
+            // A load that is already running makes this call return at once, so the list is
+            // not cleared or filled twice.
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                // A load that is already running makes this call return at once, so the list is
-                // not cleared or filled twice.
-                if (IsBusy)
-                    return;
-                IsBusy = true;
 
                 this.BalanceList.Clear();
 

@@ -45,11 +45,11 @@ namespace norvinia.ViewModels
             // Clearing the refresh flag before the busy check stops the pull-to-refresh spinner
             // even when a load is already running and this call returns.
             IsRefreshing = false;
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy)
-                    return;
-                IsBusy = true;
 
                 // The list is emptied before the fetch, so a failed call leaves it empty rather
                 // than stale.

@@ -48,11 +48,11 @@ namespace norvinia.ViewModels
             // Clearing the refresh flag first stops the spinner even when the busy guard returns
             // early.
             IsRefreshing = false;
+            if (IsBusy) 
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy) 
-                    return;
-                IsBusy = true;
 
                 // Cleared before fetching, so an error leaves the list empty.
                 Items.Clear();

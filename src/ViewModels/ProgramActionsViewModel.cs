@@ -55,11 +55,11 @@ namespace norvinia.ViewModels
 
         private async Task ApplyActionAsync(int action)
         {
+            if (IsBusy) 
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy) 
-                    return;
-                IsBusy = true;
                 
                 // The date goes to the server as a quoted yyyy-MM-dd literal.
                 var _date = CalendarDate.ToString("yyyy-MM-dd");

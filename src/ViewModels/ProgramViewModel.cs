@@ -78,6 +78,9 @@ public partial class ProgramViewModel : BaseViewModel
 
     async Task ExecuteChangeMonthCommand()
     {
+        // While the e-mail is sent the month stays as it is.
+        if (IsBusy)
+            return;
         // The buttons stay hidden until the load's finally block shows them, so the month cannot
         // change mid-load.
         AreButtonsVisible = false;
@@ -125,17 +128,15 @@ public partial class ProgramViewModel : BaseViewModel
 
     async Task LoadDataAsync()
     {
+        IsRefreshing = false;
+        // A load or e-mail still under way keeps the busy flag, its buttons and its list.
+        if (IsBusy)
+            return;
         EmptyMessage = "";
         AreButtonsVisible = false;
         try
         {
-            IsRefreshing = false;
-            // A return here still runs the finally block, so the buttons show again and IsBusy is
-            // cleared.
-            if (IsBusy)
-                return;
-
-            // The list is cleared before the busy check passes, so a failed or empty load leaves
+            // The list is cleared once the busy check passes, so a failed or empty load leaves
             // nothing from the previous month.
             Items.Clear();
             IsBusy = true;

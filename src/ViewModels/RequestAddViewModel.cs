@@ -103,12 +103,12 @@ namespace norvinia.ViewModels
 
         async Task AddRequestAsync()
         {
+            // Ignores repeated taps while a submit is in progress.
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                // Ignores repeated taps while a submit is in progress.
-                if (IsBusy)
-                    return;
-                IsBusy = true;
 
                 var json = form.GetValues();
                 // Doubles single quotes so the JSON fits inside the N'...' Unicode literal. A null

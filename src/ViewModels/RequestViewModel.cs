@@ -38,11 +38,11 @@ namespace norvinia.ViewModels
                 return;
             IsRefreshing = false;
 
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy)
-                    return;
-                IsBusy = true;
 
                 // Clears the list before fetching, so a failed load leaves it empty rather than
                 // stale.
@@ -83,12 +83,11 @@ namespace norvinia.ViewModels
 
             IsRefreshing = false;
 
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy)
-                    return;
-
-                IsBusy = true;
 
                 var popup = new RequestRemoveView(this);
                 // Only an explicit true confirms. Dismissing the popup or a null result counts as

@@ -35,12 +35,11 @@ namespace norvinia.ViewModels
                 return;
 
             IsRefreshing = false;
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy)
-                    return;
-
-                IsBusy = true;
                 // Cleared before the request, so a failed load leaves the list empty.
                 Items.Clear();
 

@@ -52,9 +52,9 @@ public partial class SupervisorViewModel : BaseViewModel {
 
         IsRefreshing = false;
 
+        if (IsBusy) return;
+        IsBusy = true;
         try {
-            if (IsBusy) return;
-            IsBusy = true;
             // FromStream keeps a reference to GetPhoto, so the photo is fetched lazily when the
             // image is loaded, using whatever RecNo holds at that time.
             PhotoSource = ImageSource.FromStream(GetPhoto);
@@ -77,7 +77,7 @@ public partial class SupervisorViewModel : BaseViewModel {
             // The alert is shown on the UI thread, and the form is cleared only after it is
             // dismissed.
             Application.Current.Dispatcher.Dispatch(async () => {
-                await Application.Current.MainPage.DisplayAlert("error", ex.Message, "OK").ConfigureAwait(false);
+                await Application.Current.MainPage.DisplayAlert("error", ex.Message, "OK");
                 ClearEmployeeAttrs_();
             });
         } finally {
@@ -92,9 +92,9 @@ public partial class SupervisorViewModel : BaseViewModel {
             return;
         }
 
+        if (IsBusy) return;
+        IsBusy = true;
         try {
-            if (IsBusy) return;
-            IsBusy = true;
 
             // Both the card number and the swipe type are quoted and have their single quotes
             // doubled.

@@ -16,6 +16,7 @@ public partial class CheckNfcView : Popup
     bool _isDeviceiOS;
     bool _deviceIsListening;
     bool _nfcIsEnabled;
+    bool _isClosed;
     Stopwatch stopwatch = new Stopwatch();
     int nfcScanDuration = 5;
 
@@ -65,6 +66,7 @@ public partial class CheckNfcView : Popup
     }
     void CheckNfcView_Closed(object? sender, PopupClosedEventArgs e)
     {
+        _isClosed = true;
         // StopListening is fired without being awaited, so closing the popup does not wait for the
         // listener to stop.
         Task.Run(() => {
@@ -92,9 +94,11 @@ public partial class CheckNfcView : Popup
 
     async Task AutoStartAsync()
     {
-        // Half-second pause after opening before listening starts.
+        // Half-second pause after opening before listening starts; a popup closed meanwhile
+        // does not start it.
         await Task.Delay(500);
-        await StartListeningIfNotiOS();
+        if (!_isClosed)
+            await StartListeningIfNotiOS();
     }
 
     async Task StartListeningIfNotiOS()
@@ -145,8 +149,8 @@ public partial class CheckNfcView : Popup
     {
         try
         {
-            // The try only covers queuing the work; an exception thrown inside the queued block is
-            // not caught here.
+            // Called on the main thread (AutoStartAsync resumes there), where the block runs at once,
+            // so an exception thrown inside it is caught here.
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 timePointer.Text = nfcScanDuration.ToString();

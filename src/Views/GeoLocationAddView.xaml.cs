@@ -30,9 +30,10 @@ public partial class GeoLocationAddView : ContentPage
         in_Code.Text        = "";
         in_Description.Text = "";
 
-        // The result is not checked; if it comes back null, the next line throws.
+        // With no position (GPS off, no permission, no fix) the point is left for a tap on the map.
         UserLocation = await vm.UserCurrentLocationWithAccuracy(AppParams.location_accuracy, AppParams.location_accuracy_retries, AppParams.location_accuracy_wait);
-        mapNewPoint.Location = new Location(UserLocation.Latitude, UserLocation.Longitude);
+        if (UserLocation != null)
+            mapNewPoint.Location = new Location(UserLocation.Latitude, UserLocation.Longitude);
     }
 
     private void SubmitButton_Clicked(object? sender, EventArgs e)
@@ -40,6 +41,8 @@ public partial class GeoLocationAddView : ContentPage
         // Submits the control's current location, which may differ from the position fetched on
         // arrival.
         var loc = mapNewPoint.Location;
+        if (loc == null)
+            return;
         var newLocation = new GeoLocation
         {
             Code = in_Code.Text,

@@ -26,13 +26,11 @@ public partial class SignOutView : ContentPage
 
     async void OnSignOut(object sender, EventArgs e)
     {
-        // The account is signed out before the prompt, so choosing Cancel leaves the page showing
-        // as signed in while no account remains.
-        await MSALClient.PCAWrapper.Instance.SignOutAsync();
-
         bool result = await DisplayAlert("Έξοδος", "Έξοδος από την εφαρμοφή;", "OK", "Cancel");
         if (result)
         {
+            // Only a confirmed exit signs the account out; Cancel keeps it.
+            await MSALClient.PCAWrapper.Instance.SignOutAsync();
             signOutViewModel.Reset(false);
             Application.Current!.Quit();
         }

@@ -61,12 +61,12 @@ sealed class StandIn : IDeviceInfo, IAppInfo, IGeolocation, ILauncher, IFileSyst
         NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Title => 24, _ => 14,
     };
 
-    // GPS: the position of the last `gps` line.
+    // GPS: the position of the last `gps` line; none after `gps off` (no fix: a reading is null).
     public bool IsListeningForeground { get; private set; }
     public bool IsEnabled => true;
     public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
     public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed;
-    Location Reading() => new(Position.Latitude, Position.Longitude) { Accuracy = Position.Accuracy, Timestamp = DateTimeOffset.Now };
+    Location Reading() => Position == null ? null : new(Position.Latitude, Position.Longitude) { Accuracy = Position.Accuracy, Timestamp = DateTimeOffset.Now };
     public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Reading());
     public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Reading());
     public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(IsListeningForeground = true);
@@ -74,8 +74,8 @@ sealed class StandIn : IDeviceInfo, IAppInfo, IGeolocation, ILauncher, IFileSyst
 
     public void MoveTo(double latitude, double longitude, double accuracy)
     {
-        Position = new(latitude, longitude) { Accuracy = accuracy };
-        if (IsListeningForeground) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Reading()));
+        Position = double.IsNaN(latitude) ? null : new(latitude, longitude) { Accuracy = accuracy };
+        if (IsListeningForeground && Position != null) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Reading()));
     }
 
     // Browser: a link is only recorded as opened.

@@ -24,7 +24,7 @@ public partial class Phone
         flyout [ITEM]        open the flyout, or tap its item
         back                 the back button (closes an open alert or popup first)
         map LAT LNG          tap the map at a position
-        gps LAT LNG [ACC]    set the GPS position (accuracy in metres, 5 unless given)
+        gps LAT LNG [ACC]    set the GPS position (accuracy in metres, 5 unless given); gps off: no fix
         nfc ID               hold a tag (04:A2:2B:1C) to the NFC reader
         wait SECONDS         let time pass (timers tick)
         screen | help | quit
@@ -206,6 +206,9 @@ public partial class Phone
                 if (Shown().OfType<Map>().FirstOrDefault() is not { } map) return "no map here";
                 map.SendMapClicked(new Location(numbers[0], numbers[1]));
                 return null;
+            case "gps" when rest == "off":
+                device.MoveTo(double.NaN, double.NaN, 0);
+                return "gps: off";
             case "gps" when numbers.Length >= 2:
                 device.MoveTo(numbers[0], numbers[1], numbers.Length > 2 ? numbers[2] : 5);
                 return $"gps: {numbers[0]}, {numbers[1]}";
