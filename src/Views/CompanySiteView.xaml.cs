@@ -16,10 +16,10 @@ public partial class CompanySiteView : ContentPage
         InitializeComponent();
         this.companySiteViewModel = companySiteViewModel;
         BindingContext = this.companySiteViewModel;
-        Loaded += SettingsView_Loaded;
+        Loaded += CompanySiteView_Loaded;
     }
 
-    private void SettingsView_Loaded(object sender, EventArgs e)
+    private void CompanySiteView_Loaded(object sender, EventArgs e)
     {
         // Setting IsRefreshing makes the RefreshView run its bound LoadData command, so this loads
         // the list once the page has appeared.

@@ -5,13 +5,13 @@ namespace norvinia.Views;
 
 public partial class SupervisorView : ContentPage
 {
-	private SupervisorViewModel supevisorViewModel;
+	private SupervisorViewModel supervisorViewModel;
 
-	public SupervisorView(SupervisorViewModel supevisorViewModel)
+	public SupervisorView(SupervisorViewModel supervisorViewModel)
 	{
 		InitializeComponent();
-		this.supevisorViewModel = supevisorViewModel;
-		BindingContext = this.supevisorViewModel;
+		this.supervisorViewModel = supervisorViewModel;
+		BindingContext = this.supervisorViewModel;
         // The clear button has both this handler and the ClearEmployeeAttrs command, so after
         // clearing the number field is focused again without waiting for the page to reappear.
         _clear.Clicked += _clear_Clicked;
@@ -24,7 +24,7 @@ public partial class SupervisorView : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
-        supevisorViewModel.ClearEmployeeAttrs.Execute(null);
+        supervisorViewModel.ClearEmployeeAttrs.Execute(null);
     }
 
     private void _clear_Clicked(object? sender, EventArgs e)
