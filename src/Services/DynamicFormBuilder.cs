@@ -207,7 +207,7 @@ public class DynamicFormBuilder
                     // round trips match.
                     if (!string.IsNullOrEmpty(value))
                         activeInt = int.Parse(value);
-                    field.IsToggled = activeInt == 1 ? true : false;
+                    field.IsToggled = activeInt == 1;
 
                 }
             }

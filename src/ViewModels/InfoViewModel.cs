@@ -264,8 +264,8 @@ public partial class InfoViewModel : BaseViewModel {
 
         // The In and Out buttons are enabled only when the server allows them and Loc_eligibility
         // is at least 2. An eligibility of 1 shows the position but still blocks the hit.
-        InIsEnabled = prediction.InIsEnabled && (Loc_eligibility < 2 ? false : true);
-        OutIsEnabled = prediction.OutIsEnabled && (Loc_eligibility < 2 ? false : true);
+        InIsEnabled = prediction.InIsEnabled && Loc_eligibility >= 2;
+        OutIsEnabled = prediction.OutIsEnabled && Loc_eligibility >= 2;
         IsSubmitted = prediction.IsSubmitted;
 
         SectionDivs = prediction.SectionDivs;

@@ -12,12 +12,12 @@ namespace norvinia.ViewModels
         /// <summary>
         /// Changing User refreshes the login and role flags bound to it.
         /// </summary>
-        [ObservablePropertyAttribute]
+        [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(IsLoggedIn))]
         [NotifyPropertyChangedFor(nameof(IsAdmin))]
         [NotifyPropertyChangedFor(nameof(IsSupervisor))]
         private string user;
-        [ObservablePropertyAttribute]
+        [ObservableProperty]
         private string version;
 
         public bool IsLoggedIn => !string.IsNullOrEmpty(User);

@@ -20,7 +20,7 @@ namespace norvinia.ViewModels
         public ICommand Load { get; private set; }
         public ICommand NavTo { get; private set; }
 
-        [ObservablePropertyAttribute]
+        [ObservableProperty]
         private int dynHeight = 180;
 
         public MoreViewModel(AppService appService, LoginStatus loginStatus)

@@ -37,10 +37,10 @@ namespace norvinia.ViewModels
         /// The add actions show only when neither a commitment nor an exclusion is set (both
         /// statuses 0).
         /// </summary>
-        public bool CommitmentAddIsVisible => CommitmentStatus == 0 && ExclusionStatus == 0 ? true : false;
-        public bool ExclusionAddIsVisible => CommitmentStatus == 0 && ExclusionStatus == 0 ? true : false;
-        public bool CommitmentRemoveIsVisible => CommitmentStatus == 1 ? true : false;
-        public bool ExclusionRemoveIsVisible => ExclusionStatus == 1 ? true : false;
+        public bool CommitmentAddIsVisible => CommitmentStatus == 0 && ExclusionStatus == 0;
+        public bool ExclusionAddIsVisible => CommitmentStatus == 0 && ExclusionStatus == 0;
+        public bool CommitmentRemoveIsVisible => CommitmentStatus == 1;
+        public bool ExclusionRemoveIsVisible => ExclusionStatus == 1;
         public ICommand ApplyAction { get; private set; }
 
         private AppService appService;

@@ -198,7 +198,7 @@ public partial class ProgramViewModel : BaseViewModel
         var result = await Application.Current.MainPage.ShowPopupAsync(actions);
         // The roster reloads only when the popup returns true. A dismissed popup returns a
         // non-bool and skips the reload.
-        if (result is bool && (bool)result == true)
+        if (result is true)
         {
             await LoadDataAsync();
         }

@@ -23,7 +23,7 @@ public partial class CheckNfcView : Popup
     public CheckNfcView(norvinia.ViewModels.InfoViewModel infoViewModel)
     {
         InitializeComponent();
-        this.BindingContext = (object)infoViewModel;
+        this.BindingContext = infoViewModel;
 
         timer = this.Dispatcher.CreateTimer();
         timer.Interval = TimeSpan.FromMilliseconds(500);
