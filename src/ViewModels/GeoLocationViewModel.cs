@@ -167,7 +167,7 @@ namespace norvinia.ViewModels
                     IsBusy = false; // must be before shell navigation
 
                     await LoadDataAsync();
-                };
+                }
 
             }
             catch (Exception ex)

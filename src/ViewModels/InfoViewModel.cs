@@ -230,9 +230,7 @@ public partial class InfoViewModel : BaseViewModel {
 
         // An empty result list gives a default prediction instead of null, so assignValues always
         // gets an object.
-        CardHitPrediction res = JsonConvert.DeserializeObject<List<CardHitPrediction>>(result).FirstOrDefault() ?? new CardHitPrediction();
-
-        return res;
+        return JsonConvert.DeserializeObject<List<CardHitPrediction>>(result).FirstOrDefault() ?? new CardHitPrediction();
     }
 
     private void assignValues(CardHitPrediction prediction) {

@@ -44,7 +44,6 @@ namespace norvinia.ViewModels
             BalanceList = new ObservableCollection<LeaveByTypeBalance>();
         }
 
-        // --- Ladedaten ---
         private async Task LoadDataAsync()
         {
             // nothing to load if the module is not active

@@ -66,16 +66,15 @@ namespace norvinia.ViewModels
                 // The sign does not change the request; 1 and -1 send the same call.
                 if (action == 1 || action == -1)
                 {
-                    var message = await appService.GetResults("device_EmployeeCommitment", $"'{_date}'");
+                    await appService.GetResults("device_EmployeeCommitment", $"'{_date}'");
                 }
                 if (action == 2 || action == -2)
                 {
-                    var message = await appService.GetResults("device_EmployeeExclusion", $"'{_date}'");
+                    await appService.GetResults("device_EmployeeExclusion", $"'{_date}'");
                 }
                 // Any nonzero action asks the view to reload; 0 closes without one.
-                bool _reload = (action != 0);
                 // actionsView must be set before the command runs.
-                actionsView.Close(_reload);
+                actionsView.Close(action != 0);
             }
             catch(Exception ex)
             {

@@ -70,7 +70,7 @@ namespace norvinia.ViewModels
         {
             if (!IsModuleAvailable("REQUEST"))
                 return;
-            await Shell.Current.GoToAsync($"RequestAddView");
+            await Shell.Current.GoToAsync("RequestAddView");
         }
 
         async Task RemoveRequestAsync(Request selection)
