@@ -74,9 +74,11 @@ sealed class StandIn : IDeviceInfo, IAppInfo, IGeolocation, ILauncher, IFileSyst
 
     public void MoveTo(double latitude, double longitude, double accuracy)
     {
-        Position = double.IsNaN(latitude) ? null : new(latitude, longitude) { Accuracy = accuracy };
-        if (IsListeningForeground && Position != null) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Reading()));
+        Position = new(latitude, longitude) { Accuracy = accuracy };
+        if (IsListeningForeground) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Reading()));
     }
+
+    public void LoseFix() => Position = null;
 
     // Browser: a link is only recorded as opened.
     public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);

@@ -207,7 +207,7 @@ public partial class Phone
                 map.SendMapClicked(new Location(numbers[0], numbers[1]));
                 return null;
             case "gps" when rest == "off":
-                device.MoveTo(double.NaN, double.NaN, 0);
+                device.LoseFix();
                 return "gps: off";
             case "gps" when numbers.Length >= 2:
                 device.MoveTo(numbers[0], numbers[1], numbers.Length > 2 ? numbers[2] : 5);
